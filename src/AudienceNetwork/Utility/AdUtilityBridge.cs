@@ -1,0 +1,58 @@
+using UnityEngine;
+
+namespace AudienceNetwork.Utility
+{
+    internal class AdUtilityBridge: IAdUtilityBridge
+    {
+        public static readonly IAdUtilityBridge Instance;
+
+        internal AdUtilityBridge() {}
+
+        static AdUtilityBridge() {
+            Instance = createInstance();
+        }
+
+        private static IAdUtilityBridge createInstance()
+        {
+            // Every platform except the macOS editor uses the Android bridge, so the fixed sizes
+            // below apply only there.
+            if (Application.platform != RuntimePlatform.OSXEditor)
+            {
+                return new AdUtilityBridgeAndroid();
+            }
+            return new AdUtilityBridge();
+        }
+
+        public virtual double deviceWidth()
+        {
+            return (double)2208;
+        }
+
+        public virtual double deviceHeight()
+        {
+            return (double)1242;
+        }
+
+        public virtual double width()
+        {
+            // width and height are the device size divided by the factor 2 from convert, e.g. 2208
+            // / 2 = 1104.
+            return (double)1104;
+        }
+
+        public virtual double height()
+        {
+            return (double)621;
+        }
+
+        public virtual double convert(double deviceSize)
+        {
+            return (double)2;
+        }
+
+        public virtual void prepare()
+        {
+
+        }
+    }
+}
