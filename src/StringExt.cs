@@ -2,9 +2,9 @@ using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 
-public class StringExt : MonoBehaviour
+public static class StringExt
 {
-	public static long ToLong(string value)
+	public static long ToLong(this string value)
 	{
 		long result = 0;
 		long sign = 0;
@@ -23,7 +23,7 @@ public class StringExt : MonoBehaviour
 		return (result * sign);
 	}
 
-	public static int ToInt(string value)
+	public static int ToInt(this string value)
 	{
 		int result = 0;
 		int sign = 0;
@@ -42,12 +42,12 @@ public class StringExt : MonoBehaviour
 		return (result * sign);
 	}
 
-	public static byte ToByte(string value)
+	public static byte ToByte(this string value)
 	{
 		return (byte)ToInt(value);
 	}
 	
-	public static float ToFloat(string value)
+	public static float ToFloat(this string value)
 	{
 		int power10 = 0;
 		float result = 0;
@@ -79,7 +79,7 @@ public class StringExt : MonoBehaviour
 		return (result * (float)sign);
 	}
 
-	public static Vector2 ToVector2(string value)
+	public static Vector2 ToVector2(this string value)
 	{
 		Vector2 result = Vector2.zero;
 		string[] subValues = value.Split(new char[] {','});
@@ -90,7 +90,7 @@ public class StringExt : MonoBehaviour
 		return result;
 	}
 
-	public static string VerifySignature(string text)
+	public static string VerifySignature(this string text)
 	{
 		if (string.IsNullOrEmpty(text))
 		{
@@ -146,7 +146,7 @@ public class StringExt : MonoBehaviour
 		}
 	}
 
-	public static string Md5Sum(string strToEncrypt)
+	public static string Md5Sum(this string strToEncrypt)
 	{
 		UTF8Encoding ue = new UTF8Encoding();
 		byte[] bytes = ue.GetBytes(strToEncrypt);

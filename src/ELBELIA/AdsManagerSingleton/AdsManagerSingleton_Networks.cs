@@ -436,6 +436,15 @@ namespace ELBELIA.AdsManagerSingleton
         
         private void ResetAllSettings()
         {
+            foreach (List<Dictionary<string, string>> items in _hmData.Values) {
+                foreach (Dictionary<string, string> imageData in items) {
+                    if (imageData.ContainsKey("hmItemId")) {
+                        PlayerPrefs.DeleteKey("am.kAdsSettingsHappyImageRuns_" + imageData["hmItemId"]);
+                        PlayerPrefs.DeleteKey("am.kAdsSettingsHappyItemShows_" + imageData["hmItemId"]);
+                        PlayerPrefs.DeleteKey("am.kAdsSettingsHappyItemChance_" + imageData["hmItemId"]);
+                    }
+                }
+            }
         }
         
         private void DownloadImage(Dictionary<string, string> imageData)
@@ -529,11 +538,9 @@ namespace ELBELIA.AdsManagerSingleton
                     continue;
                 }
                 
-                foreach (var hmi in hmItems) {
-                    if (hmi.imageData == imageData) {
-                        DebugLog("hmItems.Contains: " + hmItemId);
-                        continue;
-                    }
+                if (hmItems.Exists(hmi => hmi.imageData == imageData)) {
+                    DebugLog("hmItems.Contains: " + hmItemId);
+                    continue;
                 }
                 
                 if (imageData.ContainsKey("places")) {

@@ -49,7 +49,8 @@ public class TimeManager : Singleton<TimeManager>
 
     public void RemoveKey(string key)
     {
-        SecPlayerPrefs.SecurePlayerPrefs.DeleteKey(key);
+        SecPlayerPrefs.SecurePlayerPrefs.DeleteKey(GetKeyForDeviceTimeStamp(key));
+        SecPlayerPrefs.SecurePlayerPrefs.DeleteKey(GetKeyForServerTimeStamp(key));
     }
 
     /// <summary>
