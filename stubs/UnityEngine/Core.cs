@@ -310,7 +310,7 @@ namespace UnityEngine
 
         internal static GameObject Clone(GameObject source, Transform parent)
         {
-            var clone = new GameObject(source.name + "(Clone)");
+            var clone = new GameObject(parent == null ? source.name + "(Clone)" : source.name);
             clone.SetActive(source.activeSelf);
             clone.transform.parent = parent;
             foreach (var original in source.components)
