@@ -1,5 +1,5 @@
 // Stand-in for the AdColony SDK's Unity scripts (an ad service): configuring reports the zones,
-// a request gives a new interstitial, a shown ad opens and closes at once.
+// a request gives a new interstitial, a shown ad opens and closes; the callbacks run on the next frame.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -73,8 +73,7 @@ namespace AdColony
         public static void ShowAd(InterstitialAd ad)
         {
             Debug.Log("AdColony.ShowAd: " + ad.ZoneId);
-            OnOpened?.Invoke(ad);
-            OnClosed?.Invoke(ad);
+            SharedGameObject.EnqueueAction(() => { OnOpened?.Invoke(ad); OnClosed?.Invoke(ad); });
         }
 
         public static void DestroyAd(string id) { Debug.Log("AdColony.DestroyAd: " + id); }
