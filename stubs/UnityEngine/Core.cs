@@ -68,8 +68,8 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         /// <summary>
-        /// Makes the component as Unity does: field initializers run, serialized plain classes and
-        /// arrays get empty instances, then Awake and OnEnable run at once. A RectTransform replaces
+        /// Makes the component as Unity does: field initializers run, serialized strings, plain classes
+        /// and arrays get empty instances, then Awake and OnEnable run at once. A RectTransform replaces
         /// the Transform.
         /// </summary>
         public Component AddComponent(Type type)
@@ -78,8 +78,9 @@ namespace UnityEngine
             foreach (FieldInfo f in EngineHost.SerializedFields(type))
             {
                 if (f.GetValue(component) != null) continue;
-                if (f.FieldType.IsArray) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                else if (f.FieldType.IsClass && f.FieldType.IsSerializable && !typeof(Object).IsAssignableFrom(f.FieldType))
+                if (f.FieldType == typeof(string)) f.SetValue(component, "");
+                else if (f.FieldType.IsArray) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                else if (f.FieldType.IsClass && f.FieldType.IsSerializable && !typeof(Object).IsAssignableFrom(f.FieldType) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
                     f.SetValue(component, Activator.CreateInstance(f.FieldType, true));
             }
             EngineHost.Awaken(component);

@@ -767,6 +767,7 @@ namespace ELBELIA.AdsManagerSingleton
                                     string filePath = Singleton<AdsManager>.Instance.basePath + imageData["pic"];
                                     HMImageController img = HMImageController.ShowImage(filePath);
                                     if (img != null) {
+                                        hmItems.Add(img);
                                         img.imageData = imageData;
                                         img.placeId = imageController.placeId;
                                         img.imageClosedCallback = HmItemClosed;
