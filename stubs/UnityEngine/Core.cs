@@ -80,7 +80,8 @@ namespace UnityEngine
                 if (f.GetValue(component) != null) continue;
                 if (f.FieldType == typeof(string)) f.SetValue(component, "");
                 else if (f.FieldType.IsArray) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                else if (f.FieldType.IsClass && f.FieldType.IsSerializable && !typeof(Object).IsAssignableFrom(f.FieldType) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+                else if (f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false)
+                    && f.FieldType.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(f.FieldType))
                     f.SetValue(component, Activator.CreateInstance(f.FieldType, true));
             }
             EngineHost.Awaken(component);
@@ -242,6 +243,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
+            var running = coroutines.ToList();
             var behaviours = objects.Where(go => go.activeSelf).SelectMany(go => go.components).OfType<MonoBehaviour>().ToList();
             foreach (var b in behaviours.Where(b => !b.started && b.enabled && b != null))
             {
@@ -254,7 +256,7 @@ namespace UnityEngine
                 invokes.Remove(i);
                 if (i.owner != null) Send(i.owner, i.method);
             }
-            foreach (var c in coroutines.ToList())
+            foreach (var c in running)
                 if (!c.done && c.resumeAt <= Time.time) Advance(c);
             coroutines.RemoveAll(c => c.done);
         }
