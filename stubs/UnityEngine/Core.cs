@@ -282,6 +282,7 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             Time.time = 0;
+            Time.deltaTime = 0;
         }
 
         internal static void Advance(Coroutine c)
