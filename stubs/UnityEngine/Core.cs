@@ -215,11 +215,6 @@ namespace UnityEngine
     {
         public Vector3 anchoredPosition3D;
         public Vector2 sizeDelta;
-        public Vector2 anchoredPosition
-        {
-            get { return anchoredPosition3D; }
-            set { anchoredPosition3D = new Vector3(value.x, value.y, anchoredPosition3D.z); }
-        }
         public Rect rect { get { return new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y); } }
     }
 

@@ -26,7 +26,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
         /// <summary>The sprite's size at the object's scale, centred on its position.</summary>
         public Bounds bounds
         {

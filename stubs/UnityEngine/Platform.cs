@@ -91,11 +91,6 @@ namespace UnityEngine
         {
             return Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
         }
-        public static void SetString(string key, string value) { Values[key] = value; Save(); }
-        public static string GetString(string key, string defaultValue = "")
-        {
-            return Values.TryGetValue(key, out string v) ? v : defaultValue;
-        }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
 
