@@ -25,13 +25,13 @@ public class StatePersister : MonoBehaviour
 
         public bool IsOpen
         {
-            get { return SecurePlayerPrefs.GetInt(kCharOpenPrefix + name) == 1; }
+            get { return GetFlag(kCharOpenPrefix + name); }
             set { SetFlag(kCharOpenPrefix + name, value); }
         }
 
         public bool SpecialEnabled
         {
-            get { return SecurePlayerPrefs.GetInt(kCharSpecialPrefix + name) == 1; }
+            get { return GetFlag(kCharSpecialPrefix + name); }
             set { SetFlag(kCharSpecialPrefix + name, value); }
         }
     }
@@ -55,19 +55,19 @@ public class StatePersister : MonoBehaviour
 
     public bool RemoveAllAdsBought
     {
-        get { return SecurePlayerPrefs.GetInt(kRemoveAllAds) == 1; }
+        get { return GetFlag(kRemoveAllAds); }
         set { SetFlag(kRemoveAllAds, value); }
     }
 
     public bool UnlockAllHeroesBought
     {
-        get { return SecurePlayerPrefs.GetInt(kUnlockAllHeroes) == 1; }
+        get { return GetFlag(kUnlockAllHeroes); }
         set { SetFlag(kUnlockAllHeroes, value); }
     }
 
     public bool UnlockAllHeroesRemoveAdsBought
     {
-        get { return SecurePlayerPrefs.GetInt(kUnlockAllHeroesRemoveAds) == 1; }
+        get { return GetFlag(kUnlockAllHeroesRemoveAds); }
         set { SetFlag(kUnlockAllHeroesRemoveAds, value); }
     }
 
@@ -105,6 +105,11 @@ public class StatePersister : MonoBehaviour
         {
             c.SpecialEnabled = true;
         }
+    }
+
+    static bool GetFlag(string key)
+    {
+        return SecurePlayerPrefs.GetInt(key) == 1;
     }
 
     static void SetFlag(string key, bool value)
