@@ -98,6 +98,9 @@ public class InAppManager : MonoBehaviour, IStoreListener
 
     public void RestorePurchases()
     {
+        if(!InfoRecieved) {
+            return;
+        }
         NotifyIAPNeedToHideScreen();
         _extensions.GetExtension<IAppleExtensions>().RestoreTransactions((result) => {
             if(result) {

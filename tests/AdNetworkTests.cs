@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AudienceNetwork.Utility;
 using ELBELIA.AdsManagerSingleton;
 using UnityEngine;
@@ -45,8 +46,11 @@ public class AdNetworkTests : EngineTest
         for (int i = 0; i < 3; i++) Assert.True(am.StartAdAtPlace("p_video"));
         Assert.Equal(new[] { "a", "b", "a" }, logs.Where(l => l.StartsWith("Advertisement.Show: ")).Select(l => l.Substring(20)));
         Assert.Equal(3, finished.Count);
-        am.networks[0] = new NetworkUnity(new[] { N("tracking", "game"), N("video", "game", "a") });
-        Assert.False(am.StartAdAtPlace("p_video"));
+        am.networks[0] = new NetworkUnity(new[] { N("tracking", "game"), N("video", "game", "c") });
+        Assert.True(am.StartAdAtPlace("p_video"));
+        am.networks[0] = new NetworkUnity(new[] { N("video", "game") });
+        for (int i = 0; i < 2; i++) Assert.True(am.StartAdAtPlace("p_video"));
+        Assert.Equal(new[] { "a", "b", "a", "c", "default placement", "default placement" }, logs.Where(l => l.StartsWith("Advertisement.Show: ")).Select(l => l.Substring(20)));
     }
 
     [Fact]
@@ -68,6 +72,10 @@ public class AdNetworkTests : EngineTest
         GC.WaitForPendingFinalizers();
         Frames(1);
         Assert.Contains(logs, l => l.StartsWith("AdColony.DestroyAd: ") && l.Length > 20);
+        am.networks[0] = new NetworkAdColony3(new[] { N("tracking", "app"), N("video", "app", "z3") });
+        Frames(2);
+        Assert.True(am.StartAdAtPlace("p_video"));
+        Assert.Equal("AdColony.ShowAd: z3", logs.Last(l => l.StartsWith("AdColony.ShowAd")));
         Assert.True(new AdColony.InterstitialAd(new Hashtable { { "expired", "true" } }).Expired);
     }
 
@@ -106,5 +114,9 @@ public class AdNetworkTests : EngineTest
         Assert.IsType<AdUtilityBridgeAndroid>(bridge);
         Assert.Equal((Screen.width, Screen.height), (bridge.deviceWidth(), bridge.deviceHeight()));
         Assert.Equal((Screen.width * 160.0 / Screen.dpi, Screen.height * 160.0 / Screen.dpi), (bridge.width(), bridge.height()));
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        var other = typeof(AdUtilityBridge).GetMethod("createInstance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        Application.platform = RuntimePlatform.Android;
+        Assert.IsType<AdUtilityBridge>(other);
     }
 }

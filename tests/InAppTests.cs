@@ -55,6 +55,7 @@ public class InAppTests : EngineTest
     {
         var buys = new Action[] { iap.BuyRemoveAds, iap.BuyUnlockAll, iap.BuyRemoveUnlock, () => iap.BuyCharByName("ninja") };
         foreach (var buy in buys) buy();
+        iap.RestorePurchases();
         Frames(2);
         Assert.Equal("", ev);
         foreach (var buy in buys) { buy(); Frames(2); }

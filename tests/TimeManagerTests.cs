@@ -91,6 +91,7 @@ public class TimeManagerTests : EngineTest, IDisposable
         tm.ResetTimeStampForKey("k");
         Assert.InRange(tm.ElapsedTimeForKey("k"), 0, 1);
         Assert.InRange(tm.FireTimeWithTimeInterval(300, "k"), 299, 300);
+        Assert.InRange(tm.GetDifferenceTime(DateTime.UtcNow.AddHours(1)), 3599, 3601);
         Assert.Equal(1, updates);
     }
 }

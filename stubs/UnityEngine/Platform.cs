@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -114,7 +115,7 @@ namespace UnityEngine
     /// to another; it starts from the environment variable WWW_REDIRECT ("from=to", ';' between
     /// pairs), so that the game's servers can be pointed at stand-ins on this machine.
     /// </summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         public static readonly Dictionary<string, string> redirects = (Environment.GetEnvironmentVariable("WWW_REDIRECT") ?? "")
             .Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).Where(p => p.Length == 2)
@@ -122,6 +123,7 @@ namespace UnityEngine
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
         readonly Task task;
+        readonly CancellationTokenSource cancel = new CancellationTokenSource();
         public string url { get; private set; }
         public byte[] bytes { get; private set; }
         public string error { get; private set; }
@@ -138,10 +140,13 @@ namespace UnityEngine
                 try
                 {
                     var uri = new Uri(url);
-                    bytes = uri.IsFile ? File.ReadAllBytes(uri.LocalPath) : await client.GetByteArrayAsync(uri);
+                    bytes = uri.IsFile ? File.ReadAllBytes(uri.LocalPath) : await client.GetByteArrayAsync(uri, cancel.Token);
                 }
                 catch (Exception e) { error = e.Message; }
             });
         }
+
+        /// <summary>Aborts a download still under way, as Unity's does.</summary>
+        public void Dispose() { cancel.Cancel(); }
     }
 }

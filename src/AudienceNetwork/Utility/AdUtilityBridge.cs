@@ -14,9 +14,8 @@ namespace AudienceNetwork.Utility
 
         private static IAdUtilityBridge createInstance()
         {
-            // Every platform except the macOS editor uses the Android bridge, so the fixed sizes
-            // below apply only there.
-            if (Application.platform != RuntimePlatform.OSXEditor)
+            // Only Android uses the Android bridge; every other platform gets the fixed sizes below.
+            if (Application.platform == RuntimePlatform.Android)
             {
                 return new AdUtilityBridgeAndroid();
             }

@@ -39,7 +39,7 @@ namespace ELBELIA.AdsManagerSingleton
         
         public override void InitVideo(string[] parameters)
         {
-            if (configured) return;
+            if (configured && _zones.Length > 0) return;
             _appId = parameters[0];
             _zones = new string[parameters.Length - 1];
             for (var ii = 0; ii < _zones.Length; ii++) {
@@ -420,7 +420,7 @@ namespace ELBELIA.AdsManagerSingleton
         {
             DebugLog("PlayAd: " + adType);
             bool returnValue = ShowHmItem(adType, placeId, parameters);
-            if (adType != "corner") {
+            if (adType != "corner" && returnValue) {
                 startedPlaceId = placeId;
             }
             return returnValue;

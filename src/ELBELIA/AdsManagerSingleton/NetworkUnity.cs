@@ -12,7 +12,8 @@ namespace ELBELIA.AdsManagerSingleton {
 		string[] _placements;
 		private int placementIndex;
 		/// <summary>
-		/// Shared by both Init methods, so only the first one that starts the SDK takes effect.
+		/// Shared by both Init methods, so the SDK is started once; InitVideo still reads its
+		/// placements after InitTracking.
 		/// </summary>
 		private bool configured = false;
 		public NetworkUnity(NetworkParams[] parameters) : base(parameters) { }
@@ -29,7 +30,7 @@ namespace ELBELIA.AdsManagerSingleton {
 
 		public override void InitVideo(String[] parameters)
 		{
-			if (configured)
+			if (configured && _placements != null)
 				return;
 			// parameters[0] is the game id and every later entry is a placement, e.g. {id, "a",
 			// "b"} gives two placements.
@@ -65,6 +66,8 @@ namespace ELBELIA.AdsManagerSingleton {
 				// Runs Length+1 times so every placement and the default are each checked once;
 				// the index is left on the first ready one.
 				for (int i = 0; i <= _placements.Length; i++) {
+					if (placementIndex >= _placements.Length)
+						placementIndex = -1;
 					available = placementIndex < 0 ? Advertisement.IsReady () : Advertisement.IsReady (_placements [placementIndex]);
 					if (!available) {
 						placementIndex++;

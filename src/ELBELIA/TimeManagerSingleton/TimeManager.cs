@@ -157,10 +157,11 @@ public class TimeManager : Singleton<TimeManager>
 
         int convertedDeviceTime = TimeIntervalSince1970();
         int differenceTimeValue = convertedDeviceTime - _deviceTime;
-        int serverTimeValue = _serverTime + differenceTimeValue;
+        int serverTimeValue = (_serverTimeIsValid ? _serverTime : _deviceTime) + differenceTimeValue;
 
 
-        // A positive result means dateToCheck lies after the estimated server time.
+        // A positive result means dateToCheck lies after the estimated server time, or the device
+        // time when the server did not answer.
         int differenceValue = dateStamp - serverTimeValue;
         return differenceValue;
 
@@ -205,6 +206,7 @@ public class TimeManager : Singleton<TimeManager>
         {
             MyDebug.Log("TM: Server timed out, using regular time");
         }
+        www.Dispose();
     }
 
     private void ParseAndSaveServerTime(string timeString)
