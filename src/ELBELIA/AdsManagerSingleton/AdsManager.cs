@@ -58,17 +58,18 @@ namespace ELBELIA.AdsManagerSingleton
 
         IEnumerator DownloadAndSave(string url, string filePath)
         {
-            WWW www = new WWW(url);
-            while (!www.isDone) {
-                yield return null;
+            using (WWW www = new WWW(url)) {
+                while (!www.isDone) {
+                    yield return null;
+                }
+                if (!string.IsNullOrEmpty(www.error)) {
+                    MyDebug.Log("AdsManager: download of " + url + " failed: " + www.error);
+                    yield break;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                File.WriteAllBytes(filePath, www.bytes);
+                MyDebug.Log("AdsManager: saved " + filePath);
             }
-            if (!string.IsNullOrEmpty(www.error)) {
-                MyDebug.Log("AdsManager: download of " + url + " failed: " + www.error);
-                yield break;
-            }
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-            File.WriteAllBytes(filePath, www.bytes);
-            MyDebug.Log("AdsManager: saved " + filePath);
         }
     }
 }
