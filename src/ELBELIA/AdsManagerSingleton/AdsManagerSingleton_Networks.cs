@@ -668,12 +668,12 @@ namespace ELBELIA.AdsManagerSingleton
                 int savedImageShows = PlayerPrefs.GetInt(imageShowsKey) + 1;
                 PlayerPrefs.SetInt(imageShowsKey, savedImageShows);
                 
-                Dictionary<string, string> hmDataX2 = HasHmItemToShow(adType, placeId, false);
-                if (hmDataX2 != null) {
-                    DownloadImage(hmDataX2);
+                Dictionary<string, string> nextHmData = HasHmItemToShow(adType, placeId, false);
+                if (nextHmData != null) {
+                    DownloadImage(nextHmData);
                 }
                 
-                string[] act = hmDataX2 != null && hmDataX2.ContainsKey("action") ? hmDataX2["action"].Split(':') : null;
+                string[] act = nextHmData != null && nextHmData.ContainsKey("action") ? nextHmData["action"].Split(':') : null;
                 if (act != null && act.Length > 1 && act[0] == "image") {
                     string imageId = string.Join(":", act, 1, act.Length - 1);
                     List<Dictionary<string, string>> hmImagesList = _hmData.ContainsKey("image") ? _hmData["image"] : null;
@@ -757,7 +757,7 @@ namespace ELBELIA.AdsManagerSingleton
                     handled = true;
                 } else if (action == "message" && !String.IsNullOrEmpty(actionId)) {
                     handled = true;
-                } else if (action == "image" && !String.IsNullOrEmpty(actionId) && !String.IsNullOrEmpty(actionId)) {
+                } else if (action == "image" && !String.IsNullOrEmpty(actionId)) {
                     List<Dictionary<string, string>> hmImagesList = _hmData.ContainsKey("image") ? _hmData["image"] : null;
                     if (hmImagesList != null) {
                         foreach (Dictionary<string, string> imageData in hmImagesList) {
