@@ -65,7 +65,7 @@ public static class StringExt
 			{
 				if (power10 > 0)
 				{
-					result += (float)(value[i] - '0') / (float)(power10);
+					result += (float)(value[i] - '0') / power10;
 					power10 *= 10;
 				}
 				else
@@ -76,7 +76,7 @@ public static class StringExt
 			}
 		}
 
-		return (result * (float)sign);
+		return (result * sign);
 	}
 
 	public static Vector2 ToVector2(this string value)

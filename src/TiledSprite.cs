@@ -33,7 +33,7 @@ public class TiledSprite : MonoBehaviour
                 // The half-tile offset puts tile edges on multiples of the tile size, centred on
                 // the world origin, not the camera.
                 Vector2 position = new Vector2( x * tileSize.x + tileSize.x / 2, y * tileSize.y + tileSize.y / 2 );
-                GameObject tile = Instantiate(tilePrefab, position, Quaternion.identity) as GameObject;
+                GameObject tile = Instantiate(tilePrefab, position, Quaternion.identity);
                 tile.transform.parent = gameObject.transform;
             }
         }

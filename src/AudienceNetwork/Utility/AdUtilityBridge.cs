@@ -24,29 +24,29 @@ namespace AudienceNetwork.Utility
 
         public virtual double deviceWidth()
         {
-            return (double)2208;
+            return 2208;
         }
 
         public virtual double deviceHeight()
         {
-            return (double)1242;
+            return 1242;
         }
 
         public virtual double width()
         {
             // width and height are the device size divided by the factor 2 from convert, e.g. 2208
             // / 2 = 1104.
-            return (double)1104;
+            return 1104;
         }
 
         public virtual double height()
         {
-            return (double)621;
+            return 621;
         }
 
         public virtual double convert(double deviceSize)
         {
-            return (double)2;
+            return 2;
         }
 
         public virtual void prepare()

@@ -162,8 +162,7 @@ public class TimeManager : Singleton<TimeManager>
 
         // A positive result means dateToCheck lies after the estimated server time, or the device
         // time when the server did not answer.
-        int differenceValue = dateStamp - serverTimeValue;
-        return differenceValue;
+        return dateStamp - serverTimeValue;
 
     }
 
@@ -288,9 +287,7 @@ public class TimeManager : Singleton<TimeManager>
         // Subtract ignores DateTime.Kind, so UtcNow yields Unix seconds. Convert.ToInt32 rounds,
         // and it throws OverflowException beyond the Int32 range.
         TimeSpan span = timeToConvert.Subtract(new DateTime(1970, 01, 01));
-        double totalSecondsBetween = (double)span.TotalSeconds;
-        int unixTime = Convert.ToInt32(totalSecondsBetween);
-        return unixTime;
+        return Convert.ToInt32(span.TotalSeconds);
     }
         
     private int TimeIntervalSince1970()
