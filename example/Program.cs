@@ -43,11 +43,11 @@ public static class Program
         };
         Toolbox.RegisterComponent<ParseManager>();
         var iap = Toolbox.RegisterComponent<InAppManager>();
-        UnityPurchasing.catalog["com.ralnolor.ff.iap.ra"] = new ProductMetadata("$1.99", 1.99m, "USD");
-        UnityPurchasing.catalog["com.ralnolor.ff.iap.uh"] = new ProductMetadata("$4.99", 4.99m, "USD");
-        UnityPurchasing.catalog["com.ralnolor.ff.iap.ru"] = new ProductMetadata("$5.99", 5.99m, "USD");
-        UnityPurchasing.catalog["com.ralnolor.ff.iap.ninja"] = new ProductMetadata("$0.99", 0.99m, "USD");
-        UnityPurchasing.catalog["com.ralnolor.ff.iap.pirate"] = new ProductMetadata("$0.99", 0.99m, "USD");
+        UnityPurchasing.catalog[iap.kRemoveAdsIAPProductID] = new ProductMetadata("$1.99", 1.99m, "USD");
+        UnityPurchasing.catalog[iap.kUnlockAllIAPProductID] = new ProductMetadata("$4.99", 4.99m, "USD");
+        UnityPurchasing.catalog[iap.kRemoveAdsUnlockAllIAPProductID] = new ProductMetadata("$5.99", 5.99m, "USD");
+        UnityPurchasing.catalog[iap.kCharIAPProductIDPrefix + "ninja"] = new ProductMetadata("$0.99", 0.99m, "USD");
+        UnityPurchasing.catalog[iap.kCharIAPProductIDPrefix + "pirate"] = new ProductMetadata("$0.99", 0.99m, "USD");
 
         Console.WriteLine("Running the scene for " + seconds + " s");
         EngineHost.Run(seconds);
